@@ -123,6 +123,7 @@ namespace SilverlightProviderDemo.Tests
         public void LogoutShowsTheSignInPanelAgain()
         {
             Page page = SignIn("dan", "danpw");
+            Assert.Equal(Visibility.Collapsed, page.FindName("loginPanel").Visibility);
             Click(page, "logoutButton");
             Assert.Equal("You are not logged in.", page.FindName("welcomeLabel").Text);
             Assert.Equal(Visibility.Visible, page.FindName("loginPanel").Visibility);
