@@ -43,7 +43,7 @@ namespace System.Windows
                 PropertyInfo property = control.GetType().GetProperty(attribute.Name.LocalName);
                 if (handler != null)
                     handler.AddEventHandler(control, Delegate.CreateDelegate(handler.EventHandlerType, page, attribute.Value));
-                else if (property != null && !attribute.IsNamespaceDeclaration)
+                else if (property != null)
                     property.SetValue(control, property.PropertyType.IsEnum ? Enum.Parse(property.PropertyType, attribute.Value) : attribute.Value);
             }
             foreach (XElement child in element.Elements())
