@@ -31,6 +31,14 @@ namespace SilverlightProviderDemo
             // The call is invoked with typeof(bool), so the single result is unboxed as a bool.
             return ((bool)(results[0]));
         }
+
+        /// <summary>
+        /// Ends the sign-in that the authentication cookie holds.
+        /// </summary>
+        public void Logout()
+        {
+            base.Invoke("Logout", new ServiceParameter[0], typeof(object));
+        }
         #endregion // WebMethods
     }
 }

@@ -42,9 +42,7 @@ namespace SilverlightProviderDemo
         }
 
         /// <summary>
-        /// Only toggles panel visibility and the welcome text; it does not clear the text boxes, so
-        /// values from a previous user stay in the profile fields until the next load replaces
-        /// them.
+        /// Only toggles panel visibility and the welcome text; it does not clear the text boxes.
         /// </summary>
         private void UpdateUI(bool isAuthenticated)
         {
@@ -72,18 +70,32 @@ namespace SilverlightProviderDemo
         private void OnLoginClick(object sender, EventArgs e)
         {
             // use the provided username and password to login
-            callAuthenticationService();
+            try
+            {
+                callAuthenticationService();
+            }
+            catch (Exception ex)
+            {
+                this.statusLabel.Text += ex.ToString();
+            }
         }
 
         /// <summary>
-        /// Only the UI changes here; no call is made to the authentication service, so the
-        /// server-side sign-in is left as it was.
+        /// Signs out on the server and clears the previous user's profile fields.
         /// </summary>
         private void OnLogoutClick(object sender, EventArgs e)
         {
-            //refresh the UI
-            UpdateUI(false);
-
+            try
+            {
+                _authProxy.Logout();
+                fullnameTextBox.Text = streetTextBox.Text = cityTextBox.Text = stateTextBox.Text = zipcodeTextBox.Text = "";
+                //refresh the UI
+                UpdateUI(false);
+            }
+            catch (Exception ex)
+            {
+                this.statusLabel.Text += ex.ToString();
+            }
         }
 
         #region profile service methods
@@ -188,8 +200,6 @@ namespace SilverlightProviderDemo
             {
                 // get the response
                 int result = _profileService.EndSetPropertiesForCurrentUser(iar);
-                // Reached even when EndSetPropertiesForCurrentUser swallowed a failure and
-                // returned 1, because the result is not checked.
                 this.statusLabel.Text = "Your profile has been updated.";
             }
             catch (Exception e)

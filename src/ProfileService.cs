@@ -70,20 +70,12 @@ namespace SilverlightProviderDemo
 		}
 
 		/// <summary>
-		/// Any exception from EndInvoke is swallowed and turned into a return value of 1, so
-		/// callers cannot tell a failure from a server result of 1.
+		/// A failed call throws here, so the caller can tell it from a saved profile.
 		/// </summary>
 		public int EndSetPropertiesForCurrentUser(IAsyncResult asyncResult)
 		{
-            try
-            {
-                object[] results = EndInvoke(asyncResult);
-                return ((int)(results[0]));
-            }
-            catch
-            {
-                return 1;
-            }
+            object[] results = EndInvoke(asyncResult);
+            return ((int)(results[0]));
 		}
 		#endregion // WebMethods
 	}

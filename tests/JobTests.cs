@@ -83,8 +83,7 @@ namespace SilverlightProviderDemo.Tests
             Dictionary<string, object> values = new Dictionary<string, object> { { "City", "Oslo" } };
             Assert.Empty(profile.GetPropertiesForCurrentUser(new[] { "City" }));
             Assert.Throws<HttpRequestException>(() => profile.SetPropertiesForCurrentUser(values));
-            // EndSetPropertiesForCurrentUser turns the refusal into 1
-            Assert.Equal(1, profile.EndSetPropertiesForCurrentUser(profile.BeginSetPropertiesForCurrentUser(values, null, null)));
+            Assert.Throws<HttpRequestException>(() => profile.EndSetPropertiesForCurrentUser(profile.BeginSetPropertiesForCurrentUser(values, null, null)));
         }
 
         [Fact]
@@ -94,6 +93,16 @@ namespace SilverlightProviderDemo.Tests
             Page page = SignIn("", "");
             Assert.Equal("Unable to login.", page.FindName("statusLabel").Text);
             Assert.Equal(Visibility.Collapsed, page.FindName("profilePanel").Visibility);
+            // no server answers there: the page shows the error
+            WebApplication.Current.StartupArguments["authUrl"] = "http://localhost:55073/";
+            try
+            {
+                Assert.Contains("HttpRequestException", SignIn("bob", "bobpw").FindName("statusLabel").Text);
+            }
+            finally
+            {
+                WebApplication.Current.StartupArguments["authUrl"] = Site + "Authentication_JSON_AppService.axd";
+            }
 
             Assert.True(Auth().Login("bob", "bobpw", false));
             Profile(Site).SetPropertiesForCurrentUser(new Dictionary<string, object> { { "FullName", "Bob Berg" }, { "Zipcode", "0150" } });
@@ -124,7 +133,10 @@ namespace SilverlightProviderDemo.Tests
         {
             Page page = SignIn("dan", "danpw");
             Assert.Equal(Visibility.Collapsed, page.FindName("loginPanel").Visibility);
+            page.FindName("cityTextBox").Text = "Moss";
             Click(page, "logoutButton");
+            Assert.Equal("", page.FindName("cityTextBox").Text);
+            Assert.Empty(Profile(Site).GetPropertiesForCurrentUser(new[] { "City" }));
             Assert.Equal("You are not logged in.", page.FindName("welcomeLabel").Text);
             Assert.Equal(Visibility.Visible, page.FindName("loginPanel").Visibility);
             Assert.Equal(Visibility.Collapsed, page.FindName("profilePanel").Visibility);

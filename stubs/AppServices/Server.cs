@@ -85,6 +85,10 @@ namespace AppServices
                     }
                     answer = valid;
                     break;
+                case "Logout":
+                    if (cookie != null)
+                        _signedIn.Remove(cookie.Value);
+                    break;
                 case "GetPropertiesForCurrentUser":
                     Dictionary<string, object> values = new Dictionary<string, object>();
                     if (user != null)
