@@ -158,7 +158,7 @@ namespace SilverlightProviderDemo
             ProfileValues.Add("Zipcode", this.zipcodeTextBox.Text.ToString());
 
             // call web service async and wait for response
-            IAsyncResult iar = _profileService.BeginSetPropertiesForCurrentUser(ProfileValues, new AsyncCallback(OnSetPropertiesCompleted), null);
+            _profileService.BeginSetPropertiesForCurrentUser(ProfileValues, new AsyncCallback(OnSetPropertiesCompleted), null);
         }
         
         private void OnGetPropertiesCompleted(IAsyncResult iar)
@@ -199,7 +199,7 @@ namespace SilverlightProviderDemo
             try
             {
                 // get the response
-                int result = _profileService.EndSetPropertiesForCurrentUser(iar);
+                _profileService.EndSetPropertiesForCurrentUser(iar);
                 this.statusLabel.Text = "Your profile has been updated.";
             }
             catch (Exception e)
